@@ -234,6 +234,8 @@ public class BaseZombie : MonoBehaviour
             return;
         }
         DetectPlant();
+        // 未攻击时向左行走，速度随动画速度缩放（减速、冰冻效果）
+        if (!isAttacking) transform.position += Vector3.left * (moveSpeed * animator.speed * Time.deltaTime);
         if (isAttacking && targetPlant != null)
         {
             AttackPlant();
