@@ -78,8 +78,9 @@ public class LevelSelectionManager : MonoBehaviour
                 rect.anchoredPosition = buttonSpacing * i;
             }
             
-            // 按钮文字：优先使用自定义文字，否则显示关卡名称
-            TextMeshProUGUI buttonLabel = buttonObj.GetComponentInChildren<TextMeshProUGUI>();
+            // 按钮文字：优先使用自定义文字，否则显示关卡名称（面板可能处于隐藏状态，按名称查找子物体）
+            Transform labelTransform = buttonObj.transform.Find("Text");
+            TextMeshProUGUI buttonLabel = labelTransform != null ? labelTransform.GetComponent<TextMeshProUGUI>() : null;
             if (buttonLabel != null)
             {
                 buttonLabel.text = string.IsNullOrEmpty(level.buttonText) ? level.levelName : level.buttonText;
