@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine (Unity engine), written for this project: the animator: parameters and clip events as the prefab lists them (declarations; stepping comes with the physics work).
+// Stand-in for UnityEngine (Unity engine), written for this project: the animator: parameters and clip events as the prefab lists them; an event sends its message every 'every' seconds of animator time while its bool is true.
 using System.Collections.Generic;
+using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -10,6 +11,7 @@ namespace UnityEngine
         [SerializeField] AnimatorEvent[] events = new AnimatorEvent[0];
         [SerializeField] private float m_Speed = 1f;
         readonly Dictionary<string, bool> values = new Dictionary<string, bool>();
+        float[] timers; // animator time since each event's bool turned true (or since its last call)
 
         public float speed { get => m_Speed; set => m_Speed = value; }
 
@@ -25,12 +27,33 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) { values[name] = value; }
+        public bool GetBool(string name) => values.TryGetValue(name, out bool v) && v;
         public void SetTrigger(string name) { values[name] = true; }
         public void ResetTrigger(string name) { values[name] = false; }
 
-        // Engine.Step hook: advance animator time and send clip events.
-        internal static void StepAll(float deltaTime) { }
-        // Engine.Reset hook.
+        // Engine.Step hook: advance animator time (deltaTime * speed) and send clip events.
+        internal static void StepAll(float deltaTime)
+        {
+            foreach (var a in World.FindAll<Animator>())
+            {
+                if (!a.enabled) continue;
+                if (a.timers == null || a.timers.Length != a.events.Length) a.timers = new float[a.events.Length];
+                for (int i = 0; i < a.events.Length; i++)
+                {
+                    var e = a.events[i];
+                    if (!a.GetBool(e.@while)) { a.timers[i] = 0f; continue; }
+                    a.timers[i] += deltaTime * a.speed;
+                    // A small tolerance so that frames of 1/60 s add up to a whole interval.
+                    while (e.every > 0f && a.timers[i] >= e.every - 1e-4f && a.GetBool(e.@while) && a.isActiveAndEnabled)
+                    {
+                        a.timers[i] -= e.every;
+                        a.gameObject.SendMessage(e.call, SendMessageOptions.DontRequireReceiver);
+                    }
+                }
+            }
+        }
+
+        // Engine.Reset hook: animator state lives on the animators, which Reset destroys.
         internal static void ResetState() { }
     }
 }
