@@ -88,6 +88,7 @@ namespace UnityEngine.StandIn
             EventSystem.ResetState();
             EventSystem.current = null;
             Assets.Clear();
+            ProjectSettings.Clear();
         }
 
         // OnApplicationQuit to every active script, then PlayerPrefs are written.

@@ -35,11 +35,12 @@ namespace UnityEngine.StandIn
 
         internal static IEnumerable<T> FindAll<T>() where T : Object
         {
-            foreach (var go in objects.ToArray())
+            for (int i = 0; i < objects.Count; i++)
             {
+                var go = objects[i];
                 if (!go.activeInHierarchy) continue;
                 if (go is T g) { yield return g; continue; }
-                foreach (var c in go.components.ToArray()) if (c is T t && !c.destroyed) yield return t;
+                for (int k = 0; k < go.components.Count; k++) if (go.components[k] is T t && !t.destroyed) yield return t;
             }
         }
 
@@ -242,7 +243,14 @@ namespace UnityEngine.StandIn
             try { more = co.routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (co.done) return;
-            if (!more || co.owner.destroyed) { co.done = true; coroutines.Remove(co); return; }
+            if (!more || co.owner.destroyed)
+            {
+                co.done = true;
+                coroutines.Remove(co);
+                // A coroutine waiting for this one goes on in the same frame.
+                foreach (var waiter in coroutines.ToArray()) if (!waiter.done && waiter.waitingFor == co) Advance(waiter);
+                return;
+            }
             object y = co.routine.Current;
             if (y is WaitForSeconds w) co.wakeTime = Time.timeD + w.seconds;
             else if (y is IEnumerator nested && !(y is CustomYieldInstruction)) y = StartCoroutine(co.owner, nested, null);

@@ -9,8 +9,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool inScene;
-        bool m_Active = true;
-        string m_Tag = "Untagged";
+        internal bool m_Active = true;
+        internal string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
