@@ -1,9 +1,9 @@
-// Stand-in for DG.Tweening (DOTween), written for this project: tween settings.
+// Stand-in for DG.Tweening (DOTween), written for this project: tween settings; a tween appended to a sequence is played by it.
 namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
     {
-        public static Sequence Append(this Sequence s, Tween t) { s.parts.Add(t); return s; }
+        public static Sequence Append(this Sequence s, Tween t) { DOTween.Remove(t); s.parts.Add(t); return s; }
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }

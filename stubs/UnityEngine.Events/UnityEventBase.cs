@@ -7,7 +7,8 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
+        [NonSerialized] private List<Delegate> m_Listeners;
+        internal List<Delegate> listeners => m_Listeners ??= new List<Delegate>();
         public void RemoveAllListeners() { listeners.Clear(); }
     }
 }
