@@ -13,6 +13,6 @@ namespace UnityEngine
             set { if (m_Enabled == value) return; m_Enabled = value; if (this is MonoBehaviour mb) World.EnabledChanged(mb); }
         }
 
-        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
+        internal bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 }

@@ -3,9 +3,9 @@ namespace UnityEngine
 {
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play(bool withChildren) { isPlaying = true; }
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { isPlaying = false; }
+        bool playing;
+        public void Play(bool withChildren) { playing = true; }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { playing = false; }
         public void Clear(bool withChildren) { }
     }
 }

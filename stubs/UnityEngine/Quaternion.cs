@@ -27,21 +27,6 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        // Angles in degrees (0..360) about x, y, z.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float sinx = 2f * (w * x - y * z);
-                float ax = MathF.Abs(sinx) >= 1f ? MathF.CopySign(MathF.PI / 2f, sinx) : MathF.Asin(sinx);
-                float ay = MathF.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y));
-                float az = MathF.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z));
-                return new Vector3(Wrap(ax * Mathf.Rad2Deg), Wrap(ay * Mathf.Rad2Deg), Wrap(az * Mathf.Rad2Deg));
-            }
-        }
-
-        static float Wrap(float a) { a %= 360f; return a < 0f ? a + 360f : a; }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
