@@ -130,7 +130,8 @@ namespace UnityEngine.StandIn
                 foreach (var c in comps.EnumerateArray())
                 {
                     string typeName = c.GetProperty("type").GetString();
-                    var comp = typeName == "RectTransform" ? World.MakeRectTransform(go) : go.AddComponent(FindType(typeName, typeof(Component), file));
+                    var comp = typeName == "RectTransform" ? World.MakeRectTransform(go)
+                        : typeName == "Transform" ? go.transform : go.AddComponent(FindType(typeName, typeof(Component), file));
                     fills.Add((comp, c));
                 }
             var t = go.transform;

@@ -81,7 +81,7 @@ namespace UnityEngine.StandIn
         // A component that exists on an object that is (now) active in the hierarchy.
         internal static void ComponentActivated(Component c)
         {
-            if (!(c is MonoBehaviour mb) || mb.destroyed) return;
+            if (!(c is MonoBehaviour mb) || mb.destroyed || !c.m_GameObject.activeInHierarchy) return;
             if (c.m_GameObject.inScene && !behaviours.Contains(mb)) behaviours.Add(mb);
             if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
             if (!mb.destroyed && mb.enabled && mb.m_GameObject.activeInHierarchy && !mb.enableCalled) Enable(mb);
