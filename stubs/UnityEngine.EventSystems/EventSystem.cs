@@ -53,7 +53,7 @@ namespace UnityEngine.EventSystems
         {
             var list = new List<T>();
             for (Transform t = target.transform; t != null && list.Count == 0; t = t.parent)
-                foreach (var c in t.GetComponents<T>())
+                foreach (var c in t.gameObject.GetComponents<T>())
                     if (!(c is Behaviour b) || b.isActiveAndEnabled) list.Add(c);
             return list;
         }
