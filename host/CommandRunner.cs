@@ -78,7 +78,7 @@ public class CommandRunner
         return new Vector2(v.x * 1280f, v.y * 720f);
     }
 
-    static List<GameObject> Active() => UnityEngine.Object.FindObjectsOfType<GameObject>().OrderBy(g => g.GetInstanceID()).ToList();
+    static List<GameObject> Active() => UnityEngine.Object.FindObjectsOfType<GameObject>().ToList();
 
     static IEnumerable<Transform> Roots() => Active().Where(g => g.transform.parent == null).Select(g => g.transform);
 
@@ -129,7 +129,7 @@ public class CommandRunner
     // 检视器：每个组件的序列化字段和公开字段（引擎组件另列公开属性）
     void Show(GameObject go)
     {
-        output.WriteLine($"{go.name} active={go.activeSelf} layer={LayerMask.LayerToName(go.layer)} tag={go.tag} position={go.transform.position}");
+        output.WriteLine($"{go.name} active={go.activeSelf} layer={go.layer} tag={go.tag} position={go.transform.position}");
         foreach (var component in go.GetComponents<Component>())
         {
             var type = component.GetType();
@@ -204,7 +204,7 @@ public class CommandRunner
         {
             if (text == "null") return null;
             var go = Find(text);
-            return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+            return type == typeof(GameObject) ? go : go.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType);
         }
         return Convert.ChangeType(text, type, Inv);
     }
