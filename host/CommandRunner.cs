@@ -87,13 +87,13 @@ public class CommandRunner
         for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
     }
 
-    // 路径 "Canvas/MainMenuPanel/StartButton"，或场景里唯一的名字
+    // 路径 "Canvas/MainMenuPanel/StartButton"，或以场景里唯一的名字开头的路径
     static GameObject Find(string path)
     {
         var parts = path.Split('/');
-        var named = Active().Where(g => g.name == parts[0] && (parts.Length == 1 || g.transform.parent == null)).ToList();
-        if (named.Count > 1) throw new ArgumentException($"{named.Count} objects named {parts[0]}");
-        if (named.Count == 0) throw new ArgumentException("no active object " + parts[0]);
+        var named = Active().Where(g => g.name == parts[0]).ToList();
+        if (named.Count > 1) named = named.Where(g => g.transform.parent == null).ToList();
+        if (named.Count != 1) throw new ArgumentException("no single active object named " + parts[0]);
         var t = named[0].transform;
         if (parts.Length > 1) t = t.Find(string.Join("/", parts.Skip(1)));
         if (t == null) throw new ArgumentException("no object " + path);
@@ -126,7 +126,7 @@ public class CommandRunner
         return s;
     }
 
-    // 检视器：每个组件的序列化字段和公开字段（引擎组件另列公开属性）
+    // 检视器：脚本的序列化字段和公开字段；引擎组件列可读写的公开属性
     void Show(GameObject go)
     {
         output.WriteLine($"{go.name} active={go.activeSelf} layer={go.layer} tag={go.tag} position={go.transform.position}");
@@ -134,15 +134,17 @@ public class CommandRunner
         {
             var type = component.GetType();
             output.WriteLine("  " + type.Name);
-            foreach (var field in Fields(type))
-                output.WriteLine($"    {field.Name} = {Value(field.GetValue(component), 0)}");
-            if (type.Assembly != typeof(Component).Assembly) continue;
+            if (type.Assembly != typeof(Component).Assembly)
+            {
+                foreach (var field in Fields(type))
+                    output.WriteLine($"    {field.Name} = {Value(field.GetValue(component), 0)}");
+                continue;
+            }
             foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (property.DeclaringType.IsAssignableFrom(typeof(Component)) || property.GetIndexParameters().Length > 0 || !property.CanRead) continue;
-                object value;
-                try { value = property.GetValue(component); } catch (Exception e) { value = "(" + (e.InnerException ?? e).GetType().Name + ")"; }
-                output.WriteLine($"    {property.Name} = {Value(value, 0)}");
+                if (property.DeclaringType.IsAssignableFrom(typeof(Component)) || property.GetIndexParameters().Length > 0
+                    || property.GetGetMethod() == null || property.GetSetMethod() == null) continue;
+                output.WriteLine($"    {property.Name} = {Value(property.GetValue(component), 0)}");
             }
         }
     }
