@@ -72,11 +72,7 @@ public class CommandRunner
     static float Num(string s) => float.Parse(s, Inv);
 
     // 世界坐标经主相机转为屏幕像素
-    static Vector2 ToScreen(float x, float y)
-    {
-        Vector3 v = Camera.main.WorldToViewportPoint(new Vector3(x, y, 0));
-        return new Vector2(v.x * 1280f, v.y * 720f);
-    }
+    static Vector2 ToScreen(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
 
     static List<GameObject> Active() => UnityEngine.Object.FindObjectsOfType<GameObject>().ToList();
 
