@@ -151,7 +151,7 @@ public class CommandRunner
         var chain = new List<Type>();
         for (var t = type; t != null && t != stop && t != typeof(Component) && t != typeof(object); t = t.BaseType) chain.Insert(0, t);
         return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            .Where(f => (f.IsPublic && (f.Attributes & FieldAttributes.NotSerialized) == 0) || f.IsDefined(typeof(SerializeField), false));
+            .Where(f => (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute), false)) || f.IsDefined(typeof(SerializeField), false));
     }
 
     static string Value(object v, int depth)
