@@ -122,7 +122,7 @@ public class CommandRunner
         return s;
     }
 
-    // 检视器：脚本的序列化字段和公开字段；引擎组件列可读写的公开属性
+    // 检视器：脚本的序列化字段、公开字段和公开属性；引擎组件列可读写的公开属性
     void Show(GameObject go)
     {
         output.WriteLine($"{go.name} active={go.activeSelf} layer={go.layer} tag={go.tag} position={go.transform.position}");
@@ -134,6 +134,9 @@ public class CommandRunner
             {
                 foreach (var field in Fields(type))
                     output.WriteLine($"    {field.Name} = {Value(field.GetValue(component), 0)}");
+                foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+                    if (property.DeclaringType.Assembly == type.Assembly && property.GetGetMethod() != null && property.GetIndexParameters().Length == 0)
+                        output.WriteLine($"    {property.Name} = {Value(property.GetValue(component), 0)}");
                 continue;
             }
             foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
