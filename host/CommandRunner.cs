@@ -71,7 +71,7 @@ public class CommandRunner
 
     static float Num(string s) => float.Parse(s, Inv);
 
-    // 世界坐标经主相机转为屏幕像素
+    // A world point through the main camera to screen pixels.
     static Vector2 ToScreen(float x, float y) => Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
 
     static List<GameObject> Active() => UnityEngine.Object.FindObjectsOfType<GameObject>().ToList();
@@ -83,7 +83,7 @@ public class CommandRunner
         for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
     }
 
-    // 路径 "Canvas/MainMenuPanel/StartButton"，或以场景里唯一的名字开头的路径
+    // A path "Canvas/MainMenuPanel/StartButton", or one that starts with a name unique among active objects.
     static GameObject Find(string path)
     {
         var parts = path.Split('/');
@@ -104,7 +104,7 @@ public class CommandRunner
         foreach (var child in Children(t)) Tree(child, indent + "  ");
     }
 
-    // 屏幕上能看到的：文字、图片、填充、按钮、滑条、精灵、声音
+    // What a screen shows of an object: texts, images and fill, buttons, sliders, sprites, sound.
     static string Screen(GameObject go)
     {
         var s = "";
@@ -122,7 +122,7 @@ public class CommandRunner
         return s;
     }
 
-    // 检视器：脚本的序列化字段、公开字段和公开属性；引擎组件列可读写的公开属性
+    // As an inspector: a script's serialized and public fields and its public properties; an engine component's public settable properties.
     void Show(GameObject go)
     {
         output.WriteLine($"{go.name} active={go.activeSelf} layer={go.layer} tag={go.tag} position={go.transform.position}");
@@ -176,7 +176,7 @@ public class CommandRunner
 
     static string F(float f) => f.ToString("0.##", Inv);
 
-    // set PATH TYPE.FIELD VALUE：像检视器那样改一个字段（没有字段时改同名属性，如 Slider.value）
+    // set PATH TYPE.FIELD VALUE, as the inspector edits a field (or, lacking one, the property of that name, e.g. Slider.value).
     static void Set(GameObject go, string typeField, string text)
     {
         int dot = typeField.LastIndexOf('.');
