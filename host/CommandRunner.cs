@@ -84,7 +84,7 @@ public class CommandRunner
     }
 
     // A path "Canvas/MainMenuPanel/StartButton", or one that starts with a name unique among active objects.
-    static GameObject Find(string path)
+    public static GameObject Find(string path)
     {
         var parts = path.Split('/');
         var named = Active().Where(g => g.name == parts[0]).ToList();
