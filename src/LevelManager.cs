@@ -267,6 +267,9 @@ public class LevelManager : MonoBehaviour
         ResetLevelState();
         isGameActive = true;
         
+        // 按关卡配置播放战斗音乐
+        if (AudioManager.Instance != null) AudioManager.Instance.SwitchToBattleMusicByLevel(currentLevelConfig);
+        
         // 开始第一波
         StartNextWave();
     }

@@ -64,6 +64,8 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(RectTransform)) return World.MakeRectTransform(this);
+            // UI graphics require a RectTransform, as in Unity
+            if (typeof(UnityEngine.UI.Graphic).IsAssignableFrom(type)) World.MakeRectTransform(this);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             components.Add(c);
