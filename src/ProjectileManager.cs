@@ -190,6 +190,8 @@ public class ProjectileManager : MonoBehaviour
         
         if (projectile != null)
         {
+            // 对象池取出时已激活，先停用，使OnEnable按新的朝向设置速度
+            projectile.SetActive(false);
             projectile.transform.position = position;
             projectile.transform.rotation = rotation;
             // Position and rotation are set before activation, so the shot is never enabled at its

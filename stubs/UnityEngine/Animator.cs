@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine), written for this project: the animator: parameters and clip events as the prefab lists them; an event sends its message every 'every' seconds of animator time while its bool is true.
+// Stand-in for UnityEngine (Unity engine), written for this project: the animator: parameters and clip events as the prefab lists them; an event sends its message every 'every' seconds of animator time while its bool is true and no trigger is set.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -38,10 +38,12 @@ namespace UnityEngine
             {
                 if (!a.enabled) continue;
                 if (a.timers == null || a.timers.Length != a.events.Length) a.timers = new float[a.events.Length];
+                // A set trigger (Die, CharredDie) takes the animator into that trigger's state, where the bools' clips no longer play.
+                bool triggered = System.Array.Exists(a.triggers, a.GetBool);
                 for (int i = 0; i < a.events.Length; i++)
                 {
                     var e = a.events[i];
-                    if (!a.GetBool(e.@while)) { a.timers[i] = 0f; continue; }
+                    if (triggered || !a.GetBool(e.@while)) { a.timers[i] = 0f; continue; }
                     a.timers[i] += deltaTime * a.speed;
                     // A small tolerance so that frames of 1/60 s add up to a whole interval.
                     while (e.every > 0f && a.timers[i] >= e.every - 1e-4f && a.GetBool(e.@while) && a.isActiveAndEnabled)
