@@ -333,6 +333,8 @@ public class GameManager : MonoBehaviour
             ZombieManager.Instance.ReloadBossPrefabs();
         }
         
+        // 重新加载关卡配置，波次与进度条从头开始
+        LevelManager.Instance.LoadLevel(CurrentLevelIndex);
         StartGame(CurrentLevelIndex);
     }
     
