@@ -386,7 +386,7 @@ public class Sunlight : MonoBehaviour
             // 使用 ObjectPoolManager 回收
             // 重置状态
             currentState = SunState.Falling;
-            isBeingCollected = false;
+            // isBeingCollected 保持为 true：本帧 Update 里的自动收集不会把刚收集的阳光再收集一次（OnEnable 时 ResetState 会清除它）
             
             // 回收到池中
             ObjectPoolManager.Instance.ReturnObjectToPool(gameObject);
