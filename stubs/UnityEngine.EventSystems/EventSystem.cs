@@ -26,12 +26,18 @@ namespace UnityEngine.EventSystems
         }
 
         // Engine.ClickUI hook (Engine has already pressed mouse button 0 for the next Step): the pointer moves to the
-        // target and is over it; OnPointerEnter, then OnPointerClick go at once to the handlers on the first object up
-        // from the target that has handlers of that kind (active and enabled ones only).
-        internal static void Click(GameObject target)
+        // target and is over it.
+        internal static void Point(GameObject target)
         {
             Engine.PointerScreen = (Vector2)target.transform.position;
             pointerOver = target;
+        }
+
+        // Engine hook, after the Updates of the click's frame (the press comes before the click, as in the engine):
+        // OnPointerEnter, then OnPointerClick go to the handlers on the first object up from the target that has
+        // handlers of that kind (active and enabled ones only).
+        internal static void Click(GameObject target)
+        {
             if (!target.activeInHierarchy)
             {
                 Debug.LogWarning("UI click on inactive object '" + target.name + "': nothing receives it.");

@@ -10,7 +10,7 @@ namespace UnityEngine.StandIn
     {
         static readonly HashSet<int> mouseNext = new HashSet<int>(), mouseNow = new HashSet<int>();
         static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>();
-        static bool uiClicked;
+        static GameObject uiClicked;
         static string projectRoot;
 
         public static int FrameCount { get; private set; }
@@ -37,12 +37,13 @@ namespace UnityEngine.StandIn
         }
         public static void PressKey(KeyCode key) => keysNext.Add(key);
 
-        // A UI click: button 0 goes down for the next Step, then the event system handles the click on target.
+        // A UI click: the pointer goes over target and button 0 goes down for the next Step, whose Updates are
+        // followed by the click on target.
         public static void ClickUI(GameObject target)
         {
             PressMouse(0);
-            uiClicked = true;
-            EventSystem.Click(target);
+            uiClicked = target;
+            EventSystem.Point(target);
         }
 
         internal static bool MouseDown(int button) => mouseNow.Contains(button);
@@ -53,8 +54,8 @@ namespace UnityEngine.StandIn
             FrameCount++;
             mouseNow.Clear(); mouseNow.UnionWith(mouseNext); mouseNext.Clear();
             keysNow.Clear(); keysNow.UnionWith(keysNext); keysNext.Clear();
-            bool clickedThisFrame = uiClicked;
-            uiClicked = false;
+            GameObject clicked = uiClicked;
+            uiClicked = null;
 
             Time.deltaTime = dt * Time.timeScale;
             Time.timeD += Time.deltaTime;
@@ -63,6 +64,7 @@ namespace UnityEngine.StandIn
             if (MouseDown(0) && !(EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()))
                 Physics2D.DispatchMouseDown();
             World.RunUpdates();
+            if (clicked != null) EventSystem.Click(clicked);
             World.RunCoroutines();
             Animator.StepAll(Time.deltaTime);
             DOTween.StepAll(Time.deltaTime);
@@ -70,7 +72,7 @@ namespace UnityEngine.StandIn
 
             mouseNow.Clear();
             keysNow.Clear();
-            if (!clickedThisFrame) EventSystem.ClearPointerOver();
+            if (clicked == null) EventSystem.ClearPointerOver();
         }
 
         // Destroys every object at once (no callbacks), forgets input, time and loaded assets.
@@ -80,7 +82,7 @@ namespace UnityEngine.StandIn
             Time.Reset();
             FrameCount = 0;
             mouseNext.Clear(); mouseNow.Clear(); keysNext.Clear(); keysNow.Clear();
-            uiClicked = false;
+            uiClicked = null;
             PointerScreen = Vector2.zero;
             Physics2D.ResetState();
             Animator.ResetState();
