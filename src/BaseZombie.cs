@@ -234,8 +234,8 @@ public class BaseZombie : MonoBehaviour
             return;
         }
         DetectPlant();
-        // 未攻击时向左行走，速度随动画速度缩放（减速、冰冻效果）
-        if (!isAttacking) transform.position += Vector3.left * (moveSpeed * animator.speed * Time.deltaTime);
+        // 未攻击且未被魅惑时向左行走，速度随动画速度缩放（减速、冰冻效果）；被魅惑的僵尸由魅惑协程移动
+        if (!isAttacking && !isCharmed) transform.position += Vector3.left * (moveSpeed * animator.speed * Time.deltaTime);
         if (isAttacking && targetPlant != null)
         {
             AttackPlant();

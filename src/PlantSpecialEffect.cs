@@ -321,8 +321,6 @@ public class PlantSpecialEffect : MonoBehaviour
     /// </summary>
     private System.Collections.IEnumerator ApplyCharmBehavior(BaseZombie zombie)
     {
-        // Everything saved below is only restored in the sense that the zombie is killed;
-        // rayDirection, detectDistance, attackDamage and layer are never written back.
         if (zombie == null) yield break;
         
         // 将僵尸添加到魅惑列表
@@ -427,6 +425,16 @@ public class PlantSpecialEffect : MonoBehaviour
                         }
                     }
                 }
+            }
+
+            // 写回保存的原始属性，回到对象池的僵尸不再保持魅惑状态
+            if (zombie != null)
+            {
+                zombie.rayDirection = originalRayDirection;
+                zombie.detectDistance = originalDetectDistance;
+                zombie.attackDamage = originalAttackDamage;
+                zombie.gameObject.layer = originalLayer;
+                zombie.isCharmed = false;
             }
         }
     }
