@@ -7,7 +7,7 @@ using Xunit;
 // Job 11: potato mine, ring cherry bomb, healer, and what a bitten plant does to its zombie (slow, poison, freeze, charm).
 public class SpecialPlantTests
 {
-    // Level 1 with the named plants unlocked, plenty of sun, and those plants chosen; the first wave's zombie is walking in.
+    // Level N with the named plants unlocked, plenty of sun, and those plants chosen; the first wave's zombie is walking in.
     internal static GameRun Level(int level, params string[] plantIds)
     {
         var game = new GameRun(() =>
@@ -58,7 +58,7 @@ public class SpecialPlantTests
 
         Plant(game, "potatomine", 2, row);      // ahead of it
         var mine = GridManager.Instance.GetPlantAt(new Vector2Int(2, row)).GetComponent<PotatoMine>();
-        game.Do("wait 9");
+        for (int i = 0; i < 100 && !zombie.IsDead(); i++) game.Do("wait 0.1");
         Assert.True(zombie.IsDead());
         Assert.True(zombie.isCharred);
         Assert.False(GridManager.Instance.IsCellOccupied(new Vector2Int(2, row)));
