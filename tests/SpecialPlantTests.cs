@@ -16,7 +16,10 @@ public class SpecialPlantTests
             PlayerPrefs.SetInt("Level_Unlocked_" + level, 1);
             foreach (var id in plantIds) PlayerPrefs.SetInt("Plant_Unlocked_" + id, 1);
         });
-        return game.StartLevel(level, plantIds);
+        game.StartLevel(level, plantIds);
+        // A level starts with 50 sun (UIManager.OnLevelStart): the plenty is handed over once it has begun.
+        ResourceManager.Instance.SetResourceAmount(ResourceManager.ResourceType.Sunlight, 1000);
+        return game;
     }
 
     // Column c, row r of the lawn (columns alternate 1.1 and 1 wide from x -5; rows 1 high from y -3).
