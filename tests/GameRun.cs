@@ -15,7 +15,7 @@ public sealed class GameRun : IDisposable
 
     public GameRun(Action beforeScene = null)
     {
-        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "lawn-tests-prefs.json"));
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), $"lawn-tests-prefs-{Environment.ProcessId}.json"));
         Engine.Reset();
         PlayerPrefs.DeleteAll();
         beforeScene?.Invoke();
