@@ -121,13 +121,13 @@ public class AudioManager : MonoBehaviour
         // 加载所有资源
         LoadAllAudioResources();
         
+        // 加载设置的音量
+        LoadAudioSettings();
+        
         // 设置默认音量
         SetMasterVolume(masterVolume);
         SetMusicVolume(musicVolume);
         SetSFXVolume(sfxVolume);
-        
-        // 加载设置的音量
-        LoadAudioSettings();
         
         // 延迟注册GameManager事件，确保GameManager已初始化
         StartCoroutine(RegisterGameManagerEvents());

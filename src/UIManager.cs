@@ -476,6 +476,7 @@ public class UIManager : MonoBehaviour
     private void OnLevelStart(int levelIndex)
     {
         // 重置阳光数量
+        if (ResourceManager.Instance != null) ResourceManager.Instance.SetResourceAmount(ResourceManager.ResourceType.Sunlight, 50);
         UpdateSunCount(50);
         // Raises OnShowChoosePlantsPanel and opens card selection. The level itself starts only
         // from OnFinishChoosingPlantsButtonClicked.
