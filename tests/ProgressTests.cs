@@ -6,14 +6,24 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 17: progress kept across runs. Levels, plants, resources and settings saved by one run are there in the next.
-public class ProgressTests
+public class ProgressTests : IDisposable
 {
+    // A prefs file of this test process alone, so that what the second run reads is what the first one wrote.
+    readonly string file = Path.Combine(Path.GetTempPath(), $"lawn-tests-progress-{Environment.ProcessId}.json");
+
+    GameRun FirstRun() => new GameRun(() =>
+    {
+        File.Delete(file);
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", file);
+    });
+
+    public void Dispose() => File.Delete(file);
+
     // The player quits; the game starts again on what was saved. The prefs file is named another way, so it is read afresh.
-    static CommandRunner Relaunch(GameRun game)
+    CommandRunner Relaunch(GameRun game)
     {
         game.Do("quit");
         Engine.Reset();
-        string file = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE");
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetDirectoryName(file), ".", Path.GetFileName(file)));
         GameScene.Build();
         return new CommandRunner(game.Log);
@@ -22,7 +32,7 @@ public class ProgressTests
     [Fact]
     public void SettingsChosenInOneRunAreShownAndUsedInTheNext()
     {
-        using var game = new GameRun();
+        using var game = FirstRun();
         game.Do("wait 0.2", "set GameSpeedSlider Slider.value 2", "set SFXVolumeSlider Slider.value 0.5", "set MusicVolumeSlider Slider.value 0.3");
 
         Relaunch(game).Run("wait 0.2");
@@ -38,16 +48,22 @@ public class ProgressTests
     [Fact]
     public void AWonLevelItsPlantAndTheSunAreThereInTheNextRun()
     {
-        using var game = new GameRun();
-        // Fast game, sun every second: a peashooter in every row before the zombies come.
+        using var game = FirstRun();
+        // Fast game, sun every second; a peashooter goes into each row that a zombie walks in.
         game.Do("set SunlightGenerator SunlightGenerator.generationInterval 1", "wait 0.2", "set GameSpeedSlider Slider.value 3");
         game.StartLevel(1, "peashooter");
-        for (int row = 0; row < 5; row++)
+        var planted = new bool[5];
+        for (int i = 0; i < 200 && GameManager.Instance.CurrentGameState == GameManager.GameState.Playing; i++)
         {
-            for (int i = 0; i < 20 && !GameRun.Get<Button>("Card_peashooter_SlotCard").interactable; i++) game.Do("wait 0.25");
-            game.Do("click Card_peashooter_SlotCard", $"tap -4.4 {row - 2.5}");
+            foreach (var zombie in UnityEngine.Object.FindObjectsOfType<BaseZombie>())
+            {
+                int row = Mathf.FloorToInt(zombie.transform.position.y + 3);
+                if (planted[row] || !GameRun.Get<Button>("Card_peashooter_SlotCard").interactable) continue;
+                game.Do("click Card_peashooter_SlotCard", $"tap -4.4 {row - 2.5}");
+                planted[row] = true;
+            }
+            game.Do("wait 0.25");
         }
-        for (int i = 0; i < 80 && GameManager.Instance.CurrentGameState != GameManager.GameState.Victory; i++) game.Do("wait 0.5");
         Assert.Equal("散弹射手", OnScreen.Text("VictoryPanel/UnlockedPlantName"));
         game.Do("click NextLevelButton", "wait 0.1");
         int sun = ResourceManager.Instance.GetResourceAmount(ResourceManager.ResourceType.Sunlight);
