@@ -475,9 +475,8 @@ public class UIManager : MonoBehaviour
     // 处理关卡开始事件
     private void OnLevelStart(int levelIndex)
     {
-        // 重置阳光数量
-        if (ResourceManager.Instance != null) ResourceManager.Instance.SetResourceAmount(ResourceManager.ResourceType.Sunlight, 50);
-        UpdateSunCount(50);
+        // 显示当前阳光数量（阳光随存档保留，关卡开始时不重置）
+        UpdateResourceDisplay();
         // Raises OnShowChoosePlantsPanel and opens card selection. The level itself starts only
         // from OnFinishChoosingPlantsButtonClicked.
         ShowChoosePlantsPanel();

@@ -45,7 +45,7 @@ public class PauseTests
     }
 
     [Fact]
-    public void RestartClearsTheLawnAndTheLevelStartsAgainWithFreshSun()
+    public void RestartClearsTheLawnAndTheLevelStartsAgain()
     {
         using var game = new GameRun();
         game.StartLevel(1, "peashooter");
@@ -61,9 +61,11 @@ public class PauseTests
         Assert.Equal(0, GameRun.Find("Slot0").transform.childCount);
         Assert.True(GameRun.Get<Button>("Card_peashooter").interactable);
 
+        // The sun is kept, not given back; the counter shows what there is, and the card goes by it.
         game.Do("click Card_peashooter", "wait 0.6", "click FinishButton", "wait 0.2");
-        Assert.Equal("50", OnScreen.Text("GamePlayPanel/SunCountText"));
-        Assert.True(GameRun.Get<Button>("Card_peashooter_SlotCard").interactable);
+        int sun = ResourceManager.Instance.GetResourceAmount(ResourceManager.ResourceType.Sunlight);
+        Assert.Equal(sun.ToString(), OnScreen.Text("GamePlayPanel/SunCountText"));
+        Assert.Equal(sun >= 50, GameRun.Get<Button>("Card_peashooter_SlotCard").interactable);
     }
 
     [Fact]
