@@ -33,12 +33,11 @@ public class DataTests
         var early = new StringWriter();
         using var game = new GameRun(() =>
         {
-            PlayerPrefs.SetInt("Resource_Sunlight", 1000);
             Console.SetOut(early);
             InScene<ProjectileManager>();
             InScene<EffectManager>();
         });
-        game.StartLevel(1, "peashooter");
+        game.StartWithSun(1, "peashooter");
         // A peashooter in every row, the first zombie's row first, then a second in every row.
         int first = Lawn.Row(Lawn.Zombies().Single());
         var rows = new[] { first }.Concat(Enumerable.Range(0, 5).Where(r => r != first)).ToArray();

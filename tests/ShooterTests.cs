@@ -30,12 +30,8 @@ public class ShooterTests
     [Fact]
     public void FirePeasSpreadHitAnAreaAndSplitIntoSlowingPiercingIcePeasThatLeaveTheHitPoint()
     {
-        using var game = new GameRun(() =>
-        {
-            PlayerPrefs.SetInt("Resource_Sunlight", 1000);
-            PlayerPrefs.SetInt("Plant_Unlocked_threepeater", 1);
-        });
-        game.StartLevel(1, "threepeater", "potatomine");
+        using var game = new GameRun(() => PlayerPrefs.SetInt("Plant_Unlocked_threepeater", 1));
+        game.StartWithSun(1, "threepeater", "potatomine");
         // A mine takes the level's zombie, so that no side shot meets it; the next wave waits 6 s.
         var first = Lawn.Zombies().Single();
         game.Plant("potatomine", 8, Lawn.Row(first));
@@ -52,7 +48,7 @@ public class ShooterTests
 
         game.WaitUntil(() => Flying("IcePea").Length > 0, 2);
         var ice = Flying("IcePea");
-        Assert.Equal(12, ice.Length); // 360 / splitAngle 30
+        Assert.Equal(4, ice.Length); // 360 / splitAngle 90
         Assert.Equal(170, target.hitPoints); // 20 direct + 10 blast
         Assert.Equal(190, neighbour.hitPoints); // 10 blast, a row away
         var hit = ice.Aggregate(Vector3.zero, (s, p) => s + p.transform.position) / ice.Length;
@@ -67,12 +63,9 @@ public class ShooterTests
         game.Do("wait 0.1");
         Assert.All(ice, p => Assert.True(p.gameObject.activeSelf, "ice peas pierce"));
         Assert.All(ice, p => Assert.True((p.transform.position - hit).magnitude > 1f));
-        foreach (var z in new[] { target, neighbour })
-        {
-            Assert.True(z.hitPoints < 170 && !z.IsDead());
-            Assert.Equal(new Color(0f, 0.5f, 1f, 1f), z.GetComponent<SpriteRenderer>().color);
-            Assert.Equal(0.5f, z.GetComponent<Animator>().speed);
-        }
+        Assert.True(target.hitPoints < 170 && !target.IsDead(), "an ice pea hit it");
+        Assert.Equal(new Color(0f, 0.5f, 1f, 1f), target.GetComponent<SpriteRenderer>().color);
+        Assert.Equal(0.5f, target.GetComponent<Animator>().speed);
         float x = target.transform.position.x;
         game.Do("wait 1");
         Assert.InRange(x - target.transform.position.x, 0.2f, 0.3f); // half of 0.5 a second

@@ -15,6 +15,13 @@ static class Lawn
         game.Do("click Card_" + plantId + "_SlotCard", FormattableString.Invariant($"tap {p.x} {p.y}"));
     }
 
+    // Main menu to level N with the named cards, and plenty of sun once the level has begun (it starts with 50).
+    public static void StartWithSun(this GameRun game, int level, params string[] plantIds)
+    {
+        game.StartLevel(level, plantIds);
+        ResourceManager.Instance.SetResourceAmount(ResourceManager.ResourceType.Sunlight, 1000);
+    }
+
     public static BaseZombie[] Zombies() => UnityEngine.Object.FindObjectsOfType<BaseZombie>();
 
     public static int Row(Component c) => GridManager.Instance.WorldToGridPosition(c.transform.position).y;
@@ -42,17 +49,13 @@ static class Lawn
 
 public class ZombieTests
 {
-    static GameRun Game(int level) => new GameRun(() =>
-    {
-        PlayerPrefs.SetInt("Resource_Sunlight", 1000);
-        PlayerPrefs.SetInt("Level_Unlocked_" + level, 1);
-    });
+    static GameRun Game(int level) => new GameRun(() => PlayerPrefs.SetInt("Level_Unlocked_" + level, 1));
 
     [Fact]
     public void AZombieSpawnedForALevelKeyWalksToAPlantBitesItUntilItDiesAndFreesItsCell()
     {
         using var game = Game(2);
-        game.StartLevel(2, "peashooter");
+        game.StartWithSun(2, "peashooter");
         int row = Lawn.FreeRows().Item1;
         var zombie = Lawn.Spawn("ConeZombie", row);
         game.Plant("peashooter", 8, row);
@@ -78,7 +81,7 @@ public class ZombieTests
     public void ArmorTakesTheHitsAndShowsItsDamageUntilItBreaks()
     {
         using var game = Game(2);
-        game.StartLevel(2, "peashooter");
+        game.StartWithSun(2, "peashooter");
         int row = Lawn.FreeRows().Item1;
         game.Plant("peashooter", 0, row);
         var zombie = Lawn.Spawn("ConeZombie", row);
@@ -103,7 +106,7 @@ public class ZombieTests
     public void AZombieKilledWhileBitingBitesNoMoreAndGoesBackToThePool()
     {
         using var game = Game(1);
-        game.StartLevel(1, "peashooter");
+        game.StartWithSun(1, "peashooter");
         int row = Lawn.FreeRows().Item1;
         game.Plant("peashooter", 8, row);
         var plant = GridManager.Instance.GetPlantAt(new Vector2Int(8, row)).GetComponent<BasePlant>();
