@@ -367,7 +367,8 @@ public class AudioManager : MonoBehaviour
                 break;
 
             case GameManager.GameState.Playing:
-                // 游戏进行时的音乐应通过专门的方法由关卡配置触发
+                // 游戏进行时的音乐应通过专门的方法由关卡配置触发；从暂停恢复时继续播放
+                UnpauseMusic();
                 break;
 
             case GameManager.GameState.Paused:

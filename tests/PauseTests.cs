@@ -25,10 +25,13 @@ public class PauseTests
         game.Do("wait 1");
         Assert.Equal(time, Time.time);
 
+        Assert.False(GameRun.Get<AudioSource>("MusicSource").isPlaying);
+
         game.Do("key Escape");
         Assert.Equal(GameManager.GameState.Playing, State);
         Assert.Equal(2f, Time.timeScale);
         Assert.False(OnScreen.Shows("MainMenuPanel"));
+        Assert.True(GameRun.Get<AudioSource>("MusicSource").isPlaying);
 
         // The menu button pauses with the music playing on; it, or the close button, resumes.
         game.Do("click MenuButton");
