@@ -87,30 +87,6 @@ public class CardManager : MonoBehaviour
         
         List<PlantManager.PlantData> unlockedPlants = PlantManager.Instance.GetUnlockedPlants();
         
-        // 移除已不再解锁的植物卡牌
-        for (int i = panelCards.Count - 1; i >= 0; i--)
-        {
-            Card card = panelCards[i];
-            bool stillUnlocked = false;
-            foreach (PlantManager.PlantData plant in unlockedPlants)
-            {
-                if (card != null && card.gameObject.name == "Card_" + plant.plantId)
-                {
-                    stillUnlocked = true;
-                    break;
-                }
-            }
-            
-            if (!stillUnlocked)
-            {
-                if (card != null)
-                {
-                    Destroy(card.gameObject);
-                }
-                panelCards.RemoveAt(i);
-            }
-        }
-        
         if (cardPrefab == null || cardContainer == null)
         {
             Debug.LogError("卡牌预制体或卡牌容器未设置，无法创建卡牌");
