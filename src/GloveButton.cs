@@ -355,7 +355,7 @@ public class GloveButton : MonoBehaviour
             
             gridPreviewRenderer = gridPreviewObject.GetComponentInChildren<SpriteRenderer>();
             // Without a SpriteRenderer the preview cannot be tinted, so it is dropped; Update then
-            // still touches gridPreviewObject on valid cells.
+            // only moves the drag copy.
             if (gridPreviewRenderer == null)
             {
                 Debug.LogWarning("拖动/预览预制体上找不到SpriteRenderer，无法提供预览效果");
@@ -507,10 +507,10 @@ public class GloveButton : MonoBehaviour
                     if (GridManager.Instance.IsValidGridPosition(newGridPos))
                     {
                         Vector2 gridWorldPos = GridManager.Instance.GridToWorldPosition(newGridPos);
-                        gridPreviewObject.transform.position = gridWorldPos;
                         
                         if (gridPreviewRenderer != null)
                         {
+                            gridPreviewObject.transform.position = gridWorldPos;
                             gridPreviewRenderer.color = isValidPlacement ? validPlacementColor : invalidPlacementColor;
                             gridPreviewObject.SetActive(true);
                         }

@@ -48,6 +48,15 @@ public class ToolTests
     }
 
     [Fact]
+    public void TheGloveMovesAPlantWhoseDragPrefabHasNoSprite()
+    {
+        using var game = LevelWithPeashooter();
+        PlantManager.Instance.GetPlantById("peashooter").dragPrefab = new GameObject("BareDrag");
+        game.Do("click GloveButton", "tap -4.4 -0.8", "move -2.3 1.2", "tap -2.3 1.2");
+        Assert.True(Near(Assert.Single(Peashooters()), new Vector2(-2.35f, 1.2f)));
+    }
+
+    [Fact]
     public void TheFertilizerCopiesAPlantNextToItThenCoolsDown()
     {
         using var game = LevelWithPeashooter();
