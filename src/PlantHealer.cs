@@ -84,6 +84,9 @@ public class PlantHealer : MonoBehaviour
     // 治疗区域精灵渲染器
     private SpriteRenderer areaRenderer;
     
+    // 运行时生成的纹理和精灵，销毁时释放
+    private List<Object> generatedAssets = new List<Object>();
+    
     /// <summary>
     /// Runs once before the first Update, so every value read here (radius, offset, ripple and
     /// particle counts) is fixed at the visuals built now; later Inspector edits to healYOffset,
@@ -153,9 +156,9 @@ public class PlantHealer : MonoBehaviour
         
         // 调整透明度
         Color newColor = areaRenderer.color;
-        // Alpha stays between 70% and 100% of the configured alpha, so the area never fades out
-        // entirely mid-pulse.
-        newColor.a = healAreaColor.a * (0.7f + pulse * 0.3f); // 保持基本可见性，但不要太暗
+        // The texture already carries the configured alpha, so the renderer keeps it between 70%
+        // and 100% and the area never fades out entirely mid-pulse.
+        newColor.a = 0.7f + pulse * 0.3f; // 保持基本可见性，但不要太暗
         areaRenderer.color = newColor;
     }
     
@@ -199,7 +202,8 @@ public class PlantHealer : MonoBehaviour
         texture.Apply();
         
         // 创建精灵
-        Sprite areaSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+        Sprite areaSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), texture.width); // 精灵宽1单位
+        generatedAssets.AddRange(new Object[] { texture, areaSprite });
         areaRenderer.sprite = areaSprite;
         areaRenderer.sortingOrder = -1; // 在植物后面显示
         
@@ -259,7 +263,8 @@ public class PlantHealer : MonoBehaviour
             texture.Apply();
             
             // 创建精灵
-            Sprite rippleSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+            Sprite rippleSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), texture.width); // 精灵宽1单位
+            generatedAssets.AddRange(new Object[] { texture, rippleSprite });
             renderer.sprite = rippleSprite;
             renderer.sortingOrder = -1; // 在植物后面显示
             
@@ -314,7 +319,7 @@ public class PlantHealer : MonoBehaviour
             float progress = timer / duration;
             
             // 缩放波纹
-            float scale = Mathf.Lerp(0, healRadius, progress) / 0.8f; // 使波纹环至治疗范围的末端
+            float scale = Mathf.Lerp(0, healRadius * 2, progress) / 0.8f; // 使波纹环至治疗范围的末端
             ripple.transform.localScale = new Vector3(scale, scale, 1);
             
             // 淡出
@@ -369,6 +374,7 @@ public class PlantHealer : MonoBehaviour
             
             // 创建精灵
             Sprite particleSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+            generatedAssets.AddRange(new Object[] { texture, particleSprite });
             renderer.sprite = particleSprite;
             renderer.sortingOrder = 5; // 确保在植物前面
             
@@ -588,7 +594,7 @@ public class PlantHealer : MonoBehaviour
             if (ripple != null)
             {
                 // Ripples and particles are children, so they are also destroyed with this object;
-                // generated textures and sprites are not released here.
+                // generated textures and sprites are released below.
                 Destroy(ripple);
             }
         }
@@ -599,6 +605,11 @@ public class PlantHealer : MonoBehaviour
             {
                 Destroy(particle);
             }
+        }
+        
+        foreach (var asset in generatedAssets)
+        {
+            Destroy(asset);
         }
     }
 }

@@ -108,6 +108,8 @@ public class SpecialPlantTests
         Assert.Equal(100, Planted<BasePlant>("PotatoMine").hitPoints);
         Assert.Equal(50, Planted<BasePlant>("Threepeater").hitPoints);
         Assert.Equal(50, Planted<BasePlant>("Healer").hitPoints);
+        // The heal area's texture holds its colour's alpha: the pulsing renderer keeps 70-100% of it.
+        Assert.True(Planted<Transform>("Healer").Find("HealArea").GetComponent<SpriteRenderer>().color.a >= 0.7f);
     }
 
     [Fact]
