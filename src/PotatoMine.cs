@@ -194,9 +194,10 @@ public class PotatoMine : MonoBehaviour
         {
             // 在销毁前最后一次确认状态清除
             Vector2Int gridPos = GridManager.Instance.WorldToGridPosition(transform.position);
-            // The cell is cleared a second time in case something was placed and removed in
-            // between; if a new plant now occupies this cell, this call clears it too.
-            GridManager.Instance.RemovePlant(gridPos);
+            // The cell is cleared a second time only if it still holds this mine; a plant placed
+            // in the freed cell in the meantime keeps its place.
+            if (GridManager.Instance.GetPlantAt(gridPos) == gameObject)
+                GridManager.Instance.RemovePlant(gridPos);
             Debug.Log($"土豆雷销毁前再次清除格子 {gridPos} 的占用状态");
         }
         

@@ -49,7 +49,7 @@ public class SpecialPlantTests
     [Fact]
     public void PotatoMineBlowsUpTheZombieThatReachesItAndFreesItsCell()
     {
-        using var game = Level(1, "potatomine");
+        using var game = Level(1, "potatomine", "peashooter");
         var zombie = Zombie();
         int row = Row(zombie), other = row == 0 ? 1 : row - 1;
         Plant(game, "potatomine", 8, other);    // in the next row: the zombie walks past it
@@ -66,8 +66,10 @@ public class SpecialPlantTests
         Assert.True(zombie.isCharred);
         Assert.False(GridManager.Instance.IsCellOccupied(new Vector2Int(2, row)));
         Assert.Contains("土豆雷爆炸", game.Log.ToString());
+        Plant(game, "peashooter", 2, row);      // in the freed cell, before the mine is gone
         game.Do("wait 2");
         Assert.True(mine == null);
+        Assert.True(GridManager.Instance.IsCellOccupied(new Vector2Int(2, row)));
         Assert.False(zombie.gameObject.activeSelf);
     }
 
