@@ -86,16 +86,10 @@ public class RingCherryBomb : MonoBehaviour
         isExploded = true;
         
         // 启动环形爆炸协程
-        StartCoroutine(RingExplosionRoutine());
+        Coroutine ringRoutine = StartCoroutine(RingExplosionRoutine());
         
-        // 在所有爆炸完成后销毁植物
-        int explosionsInRing = Mathf.FloorToInt(360f / angleBetweenExplosions);
-        // With defaults this is 10 × (0.2 + 18 × 0.02) = 5.6 seconds; real waits are at least one
-        // frame each, so the rings can run longer than this estimate.
-        float totalExplosionTime = ringCount * (ringDelay + explosionsInRing * 0.02f);
-        // The extra 2 seconds covers the estimate falling short; if the rings are still running at
-        // destroy time, the remaining ones are cut off.
-        StartCoroutine(SelfDestructRoutine(totalExplosionTime + 2f)); // 额外2秒确保特效播放完
+        // 在所有爆炸完成后销毁植物：等最后一环炸完（每次等待至少一帧，耗时随帧率而变），再留2秒
+        StartCoroutine(SelfDestructRoutine(ringRoutine, 2f)); // 额外2秒确保特效播放完
     }
     
     /// <summary>
@@ -205,7 +199,7 @@ public class RingCherryBomb : MonoBehaviour
     /// <summary>
     /// 自毁协程
     /// </summary>
-    IEnumerator SelfDestructRoutine(float delay)
+    IEnumerator SelfDestructRoutine(Coroutine ringRoutine, float delay)
     {
         // 禁用所有碰撞器
         foreach (Collider2D col in GetComponentsInChildren<Collider2D>())
@@ -213,7 +207,8 @@ public class RingCherryBomb : MonoBehaviour
             col.enabled = false;
         }
         
-        
+        // 等待最后一环爆炸完成
+        yield return ringRoutine;
             
         // 等待所有爆炸和特效完成
         yield return new WaitForSeconds(delay - 0.5f);

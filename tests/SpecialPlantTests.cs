@@ -87,7 +87,15 @@ public class SpecialPlantTests
         Assert.True(zombie.IsDead());
         Assert.True(zombie.isCharred);
         Assert.True(GridManager.Instance.IsCellOccupied(new Vector2Int(7, row)));
-        game.Do("wait 5.5");
+        // The outer ring (radius 3) goes off all round, up to its last blast at 340°, before the bomb goes.
+        var last = Planted<Transform>("CherryBomb").position + new Vector3(2.82f, -1.03f + 0.3f, 0);
+        bool lastBlast = false;
+        for (int i = 0; i < 100 && UnityEngine.Object.FindObjectOfType<RingCherryBomb>() != null; i++)
+        {
+            game.Do("wait 0.1");
+            lastBlast |= UnityEngine.Object.FindObjectsOfType<GameObject>().Any(g => g.name == "cherry_boom" && (g.transform.position - last).magnitude < 0.05f);
+        }
+        Assert.True(lastBlast);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<RingCherryBomb>());
         Assert.False(GridManager.Instance.IsCellOccupied(new Vector2Int(7, row)));
         Assert.Contains("环形樱桃炸弹爆炸完成", game.Log.ToString());
