@@ -317,10 +317,11 @@ public class PlantManager : MonoBehaviour
         
         // 获取植物数据
         PlantData plantData = GetPlantById(plantId);
-        // Only dragPrefab is checked here; prefab is instantiated later at placement.
-        if (plantData == null || plantData.dragPrefab == null)
+        // Both prefabs are checked before any sunlight is spent; prefab is instantiated later at
+        // placement.
+        if (plantData == null || plantData.prefab == null || plantData.dragPrefab == null)
         {
-            Debug.LogError($"植物 {plantId} 数据无效或拖动预制体为空");
+            Debug.LogError($"植物 {plantId} 数据无效或预制体为空");
             return false;
         }
         
@@ -423,6 +424,7 @@ public class PlantManager : MonoBehaviour
             Debug.LogError($"GridManager 在格子 {gridPosition} 放置植物失败！回滚阳光消耗。");
             // A refused plant is destroyed so no unregistered plant stays in the scene.
             Destroy(plantObj);
+            ResourceManager.Instance.AddResource(ResourceManager.ResourceType.Sunlight, currentSelectedPlant.sunCost);
             CancelPlanting();
             return false;
         }
