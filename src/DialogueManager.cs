@@ -154,9 +154,12 @@ public class DialogueManager : MonoBehaviour
         
         currentDialogues = dialogues;
         currentDialogueIndex = 0;
-        // StartDialogue replaces the list and resets the index without stopping a running
-        // auto-advance coroutine; that coroutine is only stopped when a line with a display time
-        // is shown or the dialogue is continued or ended.
+        // 停止上一段对话遗留的自动推进协程，以免它推进新对话
+        if (autoAdvanceCoroutine != null)
+        {
+            StopCoroutine(autoAdvanceCoroutine);
+            autoAdvanceCoroutine = null;
+        }
         isDialogueActive = true;
         
         // 使用绚丽的动画效果显示对话面板
@@ -298,6 +301,9 @@ public class DialogueManager : MonoBehaviour
     /// </summary>
     public void ContinueDialogue()
     {
+        // 对话已结束（如隐藏动画期间再次点击继续），不做处理
+        if (currentDialogues == null) return;
+        
         // 如果正在打字机效果中，快速完成
         if (isTyping)
         {
@@ -369,8 +375,7 @@ public class DialogueManager : MonoBehaviour
         
         isDialogueActive = false;
         currentDialogueIndex = 0;
-        // Clearing the list means ContinueDialogue must not be called after this until
-        // StartDialogue runs again.
+        // With the list cleared, ContinueDialogue does nothing until StartDialogue runs again.
         currentDialogues = null;
         
         // 使用绚丽的动画效果隐藏对话面板
@@ -399,6 +404,10 @@ public class DialogueManager : MonoBehaviour
     {
         if (dialoguePanel != null)
         {
+            // 停止仍在进行的隐藏动画，以免其完成回调关闭面板
+            DOTween.Kill(dialoguePanel.transform);
+            if (dialogueBox != null) DOTween.Kill(dialogueBox);
+            
             // 先激活面板
             dialoguePanel.SetActive(true);
             isDialogueActive = true;

@@ -29,4 +29,18 @@ public class DialogueTests
         game.Do("click ContinueButton", "wait 0.5");
         Assert.False(OnScreen.Shows("DialoguePanel"));
     }
+
+    // A level chosen at once after launch, while the panel's first hide still runs, shows its dialogue;
+    // a second tap on continue while the ended dialogue fades out does nothing.
+    [Fact]
+    public void DialogueShowsRightAfterLaunchAndASecondContinueAtTheEndIsHarmless()
+    {
+        using var game = new GameRun();
+        game.Do("click StartButton", "click LevelButton_1", "wait 0.5");
+        Assert.True(OnScreen.Shows("DialoguePanel"));
+
+        game.Do("wait 7", "click ContinueButton", "click ContinueButton", "wait 0.5");
+        Assert.False(OnScreen.Shows("DialoguePanel"));
+        Assert.DoesNotContain("Exception", game.Log.ToString());
+    }
 }
