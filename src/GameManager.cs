@@ -143,12 +143,6 @@ public class GameManager : MonoBehaviour
                 // 恢复游戏时间
                 Time.timeScale = PlayerPrefs.GetFloat("GameSpeed", 1.0f);
                 break;
-            // Progress is saved when leaving Victory, not on entering it, so it is written when
-            // the player moves on from the win screen.
-            case GameState.Victory:
-                // 保存胜利进度
-                SaveLevelProgress();
-                break;
         }
         
         // 更新状态
@@ -176,7 +170,11 @@ public class GameManager : MonoBehaviour
             // GameOver and Victory leave Time.timeScale as it was.
             case GameState.GameOver:
                 break;
+            // Progress is saved on entering Victory, while CurrentLevelIndex is still the won
+            // level; moving on from the win screen may already have advanced it.
             case GameState.Victory:
+                // 保存胜利进度
+                SaveLevelProgress();
                 break;
         }
         

@@ -37,6 +37,7 @@ public class VictoryTests
         Assert.False(GameRun.Find("Canvas/VictoryPanel").activeSelf);
         Assert.True(GameRun.Find("LevelSelectionPanel").activeInHierarchy);
         Assert.Equal(1, PlayerPrefs.GetInt("Level_Unlocked_2"));
+        Assert.Equal(1, PlayerPrefs.GetInt("LastCompletedLevel"));  // level 1 won, level 2 not yet played
         Assert.True(Interactable("LevelButton_2"));
         Assert.False(Interactable("LevelButton_3"));
 
