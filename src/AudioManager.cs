@@ -704,7 +704,7 @@ public class AudioManager : MonoBehaviour
             sfxSource.PlayOneShot(sfxClip, sfxVolume);
             UpdateSoundPool(sfxKey);
             StartCoroutine(DecrementSoundInstanceCount(sfxKey, sfxClip.length));
-            StartCoroutine(ResetPitch());
+            StartCoroutine(ResetPitch(sfxClip.length));
         }
     }
     
@@ -730,11 +730,11 @@ public class AudioManager : MonoBehaviour
     }
 
     // 恢复音调的协程
-    private System.Collections.IEnumerator ResetPitch()
+    private System.Collections.IEnumerator ResetPitch(float delay)
     {
-        // Waits one frame so the one-shot starts at the random pitch, then restores defaultPitch
-        // for later sounds.
-        yield return null;
+        // The source's pitch also bends one-shots still playing on it, so it is restored only once
+        // the clip has played out.
+        yield return new WaitForSeconds(delay);
         sfxSource.pitch = defaultPitch;
     }
 

@@ -62,6 +62,7 @@ public class UIManager : MonoBehaviour
     private float targetProgressValue = 0f;
     private float progressSmoothSpeed = 3f;
     private bool isUpdatingProgress = false;
+    private Coroutine progressCoroutine; // 进度条平滑过渡协程引用
     
 
     
@@ -852,7 +853,7 @@ public class UIManager : MonoBehaviour
         {
             // Only one smoothing coroutine runs at a time. Later calls just move the target, and
             // the running loop chases it.
-            StartCoroutine(SmoothProgressBarUpdate());
+            progressCoroutine = StartCoroutine(SmoothProgressBarUpdate());
         }
         
         UpdateWaveInfoText();
@@ -953,7 +954,7 @@ public class UIManager : MonoBehaviour
     private void ReturnToLevelMenu()
     {
         // 停止协程，销毁阳光对象，销毁活跃特效
-        StopCoroutine("SmoothProgressBarUpdate");
+        if (progressCoroutine != null) StopCoroutine(progressCoroutine);
         // The flag is reset by hand because a stopped coroutine never reaches its own reset.
         // Otherwise the bar would never animate again.
         isUpdatingProgress = false;
@@ -1081,6 +1082,7 @@ public class UIManager : MonoBehaviour
         
         // 停止所有正在进行的UI协程
         StopAllCoroutines();
+        isUpdatingProgress = false;
         
         // 重置UI状态
         if (settingsPanel != null)
@@ -1114,7 +1116,7 @@ public class UIManager : MonoBehaviour
         }
         
         // 停止协程，销毁阳光对象，销毁活跃特效
-        StopCoroutine("SmoothProgressBarUpdate");
+        if (progressCoroutine != null) StopCoroutine(progressCoroutine);
         isUpdatingProgress = false;
         if (levelProgressSlider != null)
         {
