@@ -103,6 +103,7 @@ public class BaseZombie : MonoBehaviour
     private RaycastHit2D hit;
     private BasePlant targetPlant;
     private bool isDead;
+    private int configuredHitPoints;  // 配置的生命值，回收重置时恢复
 
     /// <summary>
     /// Awake creates any missing mount points and fills the armor points; Start then attaches the
@@ -140,6 +141,7 @@ public class BaseZombie : MonoBehaviour
         
         // 初始化防具生命值
         currentArmorHitPoints = armorHitPoints;
+        configuredHitPoints = hitPoints;
     }
 
     protected virtual void Start()
@@ -721,8 +723,8 @@ public class BaseZombie : MonoBehaviour
         isAttacking = false;
         isCharred = false;
         isSlowed = false;
-        // Hit points are reset to the fixed 200 rather than to the value set in the Inspector.
-        hitPoints = 200;
+        // Hit points are reset to the value set in the Inspector, as taken in Awake.
+        hitPoints = configuredHitPoints;
         targetPlant = null;
 
         if(slowEffectCoroutine != null)

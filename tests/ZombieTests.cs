@@ -123,4 +123,17 @@ public class ZombieTests
         Assert.Equal("ZombiePool", zombie.transform.parent.name);
         Assert.Equal(200, zombie.hitPoints);
     }
+
+    [Fact]
+    public void AZombieBackFromThePoolHasTheHitPointsItsPrefabSets()
+    {
+        using var game = new GameRun(() => Resources.Load<GameObject>("Prefabs/Zombies/Zombie").GetComponent<BaseZombie>().hitPoints = 60);
+        game.StartWithSun(1, "peashooter");
+        int row = Lawn.FreeRows().Item1;
+        var zombie = Lawn.Spawn("Zombie", row);
+        Assert.Equal(60, zombie.hitPoints);
+        game.Plant("peashooter", 0, row);
+        game.WaitUntil(() => !zombie.gameObject.activeSelf, 15);
+        Assert.Equal(60, zombie.hitPoints);
+    }
 }
