@@ -109,6 +109,8 @@ public class DaveIceCarBoss : BaseZombie
     private bool hasTriggeredSpecialAttack = false;
     private AudioSource moveAudioSource;
     private BasePlant dashTargetPlant;
+    // 狂暴前的属性，重置时恢复
+    private float baseDashCooldown, baseDashSpeedMultiplier, baseMoveSpeed, baseVerticalMoveSpeed, baseSinFrequency, baseSinAmplitude, baseDirectionChangeInterval;
     
     // 垂直移动状态变量
     private float verticalDirection = 1f;
@@ -154,6 +156,15 @@ public class DaveIceCarBoss : BaseZombie
         // Since Time.time starts at 0 or more, Time.time - (-dashCooldown) >= dashCooldown holds
         // at once, so the first Moving frame can dash.
         lastDashTime = -dashCooldown; // 确保初始可以冲刺
+        
+        // 记录狂暴前的属性
+        baseDashCooldown = dashCooldown;
+        baseDashSpeedMultiplier = dashSpeedMultiplier;
+        baseMoveSpeed = moveSpeed;
+        baseVerticalMoveSpeed = verticalMoveSpeed;
+        baseSinFrequency = sinFrequency;
+        baseSinAmplitude = sinAmplitude;
+        baseDirectionChangeInterval = directionChangeInterval;
         
         // 初始化发动机音效
         if (moveAudioSource == null)
@@ -422,7 +433,7 @@ public class DaveIceCarBoss : BaseZombie
                     float correctionFactor = (verticalMoveRange - Mathf.Abs(currentVerticalOffset)) * 0.1f;
                     correctionFactor = Mathf.Sign(correctionFactor) * 
                                       Mathf.Min(Mathf.Abs(correctionFactor), 0.05f);
-                    verticalMovement += correctionFactor;
+                    verticalMovement += correctionFactor * Mathf.Sign(currentVerticalOffset);
                 }
             }
             else
@@ -762,6 +773,8 @@ public class DaveIceCarBoss : BaseZombie
                             cachedTargetPlant = plant;
                         }
                         
+                        foundValidTarget = true;
+                        
                         // 如果当前不是攻击状态，开始攻击
                         if (!isAttacking)
                         {
@@ -769,7 +782,6 @@ public class DaveIceCarBoss : BaseZombie
                             // cachedAnimator comes from GetComponent in Awake, so this needs an
                             // Animator on the same GameObject.
                             cachedAnimator.SetBool("IsAttacking", true);
-                            foundValidTarget = true;
                             
                             // 直接造成伤害 - 作为备用机制
                             bool plantKilled = plant.TakeDamage(attackDamage);
@@ -1010,7 +1022,7 @@ public class DaveIceCarBoss : BaseZombie
         {
             // 只碰到上下边界，继续前进，但改变垂直方向
             // 强制调整垂直偏移量，确保远离边界
-            currentVerticalOffset = Mathf.Sign(verticalDirection) * verticalMoveRange * 0.8f;
+            currentVerticalOffset = -Mathf.Sign(verticalDirection) * verticalMoveRange * 0.8f;
             // 重置方向计时器
             directionChangeTimer = 0f;
         }
@@ -1133,6 +1145,15 @@ public class DaveIceCarBoss : BaseZombie
         // Health is restored after base.ResetZombie so the boss value replaces whatever the base
         // reset set.
         hitPoints = bossHitPoints;
+        
+        // 恢复狂暴前的属性，避免重复使用时倍率叠加
+        dashCooldown = baseDashCooldown;
+        dashSpeedMultiplier = baseDashSpeedMultiplier;
+        moveSpeed = baseMoveSpeed;
+        verticalMoveSpeed = baseVerticalMoveSpeed;
+        sinFrequency = baseSinFrequency;
+        sinAmplitude = baseSinAmplitude;
+        directionChangeInterval = baseDirectionChangeInterval;
         
         iceCarState = IceCarState.Moving;
         dashTimer = 0f;

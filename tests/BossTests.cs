@@ -65,4 +65,40 @@ public class BossTests
         Assert.Equal("gameplay", Music());
         Assert.True(GridManager.Instance.IsCellOccupied(new Vector2Int(0, 2)));
     }
+
+    // The boss straight from the spawner, in a row clear of the level's zombies, once its first dash (2 units in 1 s) is over.
+    static DaveIceCarBoss DashedBoss(GameRun game, out int row)
+    {
+        row = Lawn.FreeRows().Item1;
+        var boss = (DaveIceCarBoss)Lawn.Spawn("DaveIceCarBoss", row);
+        game.Do("wait 1.2");
+        return boss;
+    }
+
+    [Fact]
+    public void TheBossBitesThePlantInFrontOfIt()
+    {
+        using var game = Level(1, "peashooter");
+        DashedBoss(game, out int row);
+        Plant(game, "peashooter", 8, row);   // just ahead of it
+        game.WaitUntil(() => !GridManager.Instance.IsCellOccupied(new Vector2Int(8, row)), 3);
+        Assert.Contains("Boss通过动画事件攻击植物", game.Log.ToString());
+    }
+
+    [Fact]
+    public void ABossThatRagedComesBackFromThePoolCalm()
+    {
+        using var game = Level(1, "peashooter");
+        var boss = DashedBoss(game, out int row);
+        boss.TakeDamage(120);
+        game.Do("wait 0.1", "show DaveIceCarBoss");
+        Assert.Contains("dashCooldown = 4", game.Log.ToString());
+        boss.TakeDamage(100);
+        game.WaitUntil(() => !boss.gameObject.activeSelf, 3);
+
+        Assert.Same(boss, Lawn.Spawn("DaveIceCarBoss", row));
+        int mark = game.Log.ToString().Length;
+        game.Do("wait 0.1", "show DaveIceCarBoss");
+        Assert.Contains("dashCooldown = 8", game.Log.ToString().Substring(mark));
+    }
 }
