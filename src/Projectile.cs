@@ -257,10 +257,11 @@ public class Projectile : MonoBehaviour
         zombie.ApplySlowEffect(slowFactor, slowDuration, slowEffectColor);
         
         // 若开启减速特效且有设置特效名称，则由协程处理特效
-        if (useSlowEffect && !string.IsNullOrEmpty(slowEffectKey))
+        if (useSlowEffect && !string.IsNullOrEmpty(slowEffectKey) && EffectManager.Instance != null)
         {
-            // The coroutine runs on this projectile, not on the zombie.
-            StartCoroutine(ApplySlowEffectCoroutine(zombie));
+            // The coroutine runs on EffectManager, not on this projectile or the zombie, so it still
+            // returns the effect after either goes back to its pool.
+            EffectManager.Instance.StartCoroutine(ApplySlowEffectCoroutine(zombie));
         }
     }
 
