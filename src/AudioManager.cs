@@ -689,7 +689,7 @@ public class AudioManager : MonoBehaviour
     }
 
     // 播放随机音高的音效
-    public void PlayRandomPitchSFX(AudioClip sfxClip, float minPitch = 0.9f, float maxPitch = 1.1f)
+    public void PlayRandomPitchSFX(AudioClip sfxClip, float minPitch = 0.9f, float maxPitch = 1.1f, float volumeScale = 1f)
     {
         if (sfxSource == null || sfxClip == null)
             return;
@@ -701,7 +701,7 @@ public class AudioManager : MonoBehaviour
             // Pitch is set on the shared sfxSource, so any other one-shot started on it before the
             // reset also plays at this pitch.
             sfxSource.pitch = Random.Range(minPitch, maxPitch);
-            sfxSource.PlayOneShot(sfxClip, sfxVolume);
+            sfxSource.PlayOneShot(sfxClip, sfxVolume * volumeScale);
             UpdateSoundPool(sfxKey);
             StartCoroutine(DecrementSoundInstanceCount(sfxKey, sfxClip.length));
             StartCoroutine(ResetPitch(sfxClip.length));
@@ -709,12 +709,12 @@ public class AudioManager : MonoBehaviour
     }
     
     // 播放随机音高的音效（指定名称）
-    public void PlayRandomPitchSFX(string sfxName, float minPitch = 0.9f, float maxPitch = 1.1f)
+    public void PlayRandomPitchSFX(string sfxName, float minPitch = 0.9f, float maxPitch = 1.1f, float volumeScale = 1f)
     {
         AudioClip clip = GetSFXClip(sfxName);
         if (clip != null)
         {
-            PlayRandomPitchSFX(clip, minPitch, maxPitch);
+            PlayRandomPitchSFX(clip, minPitch, maxPitch, volumeScale);
         }
     }
 

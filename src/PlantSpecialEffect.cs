@@ -169,7 +169,7 @@ public class PlantSpecialEffect : MonoBehaviour
         {
             if (useRandomPitch)
             {
-                AudioManager.Instance.PlayRandomPitchSFX(audioKey, minPitch, maxPitch);
+                AudioManager.Instance.PlayRandomPitchSFX(audioKey, minPitch, maxPitch, audioVolume);
             }
             else
             {
