@@ -358,8 +358,8 @@ public class LevelManager : MonoBehaviour
         // 应用速度乘数
         spawnInterval /= currentLevelConfig.zombieSpawnSpeedMultiplier;
         
-        // 生成僵尸
-        while (zombiesSpawned < zombiesToSpawn && isGameActive)
+        // 生成僵尸（暂停时不中断本波，等恢复后继续）
+        while (zombiesSpawned < zombiesToSpawn)
         {
             // 1. 确定要生成的僵尸类型
             string zombieKey = SelectRandomZombieByWeight();
@@ -391,8 +391,9 @@ public class LevelManager : MonoBehaviour
                 }
             }
             
-            // 等待生成间隔
+            // 等待生成间隔，暂停时等待恢复
             yield return new WaitForSeconds(spawnInterval);
+            yield return new WaitUntil(() => isGameActive);
         }
         
         isSpawningWave = false;
@@ -419,8 +420,9 @@ public class LevelManager : MonoBehaviour
                 }
             }
             
-            // 等待波次间隔
+            // 等待波次间隔，暂停时等待恢复
             yield return new WaitForSeconds(currentLevelConfig.wavePauseTime);
+            yield return new WaitUntil(() => isGameActive);
             
             // 开始下一波
             StartNextWave();
@@ -439,7 +441,8 @@ public class LevelManager : MonoBehaviour
                 yield return new WaitForSeconds(1f);
             }
             
-            // 所有僵尸被清除后，直接触发关卡完成（胜利）
+            // 所有僵尸被清除后，直接触发关卡完成（胜利）；暂停时等待恢复
+            yield return new WaitUntil(() => isGameActive);
             if (isGameActive)
             {
                 OnLevelComplete?.Invoke();

@@ -33,4 +33,28 @@ public class WaveTests
         Assert.Equal(2, Lawn.Zombies().Count(z => !z.IsDead()));
         Assert.InRange(progress.value, 2.9f, 3f); // all three spawned
     }
+
+    [Fact]
+    public void APauseHoldsTheWavesAndAResumeGoesOnWithThem()
+    {
+        using var game = new GameRun();
+        game.StartLevel(1, "potatomine");
+        var first = Lawn.Zombies().Single();
+        game.Do("wait 8").Plant("potatomine", 4, Lawn.Row(first));
+        game.WaitUntil(first.IsDead, 6);
+        int Alive() => Lawn.Zombies().Count(z => !z.IsDead());
+
+        LevelManager.Instance.PauseGame(); // in the pause between waves
+        game.Do("wait 8");
+        Assert.StartsWith("波次: 1", GameRun.Get<TextMeshProUGUI>("WaveInfoText").text);
+        LevelManager.Instance.ResumeGame();
+        game.WaitUntil(() => Alive() == 1, 1); // wave 2 starts
+
+        LevelManager.Instance.PauseGame(); // while it spawns
+        game.Do("wait 2");
+        Assert.Equal(1, Alive());
+        LevelManager.Instance.ResumeGame();
+        game.Do("wait 1");
+        Assert.Equal(2, Alive());
+    }
 }
