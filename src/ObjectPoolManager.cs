@@ -25,6 +25,7 @@ public class ObjectPoolManager : MonoBehaviour
         public int maxSize;        // 池的最大容量，0表示不限制
         public int expandSize;     // 每次扩展时增加的对象数量
         public bool autoExpand;    // 是否允许自动扩展
+        public int createdCount;   // 池已创建的对象总数（含取出使用中的）
         
         public PoolParams(int maxSize, int expandSize, bool autoExpand = true)
         {
@@ -68,15 +69,8 @@ public class ObjectPoolManager : MonoBehaviour
         poolDictionary = new Dictionary<string, Queue<GameObject>>();
         poolParamsDictionary = new Dictionary<string, PoolParams>();
         prefabDictionary = new Dictionary<string, GameObject>();
-    }
 
-    /// <summary>
-    /// poolContainer is only assigned here, so any pool created or returned to before this Start
-    /// runs is parented to no container and cannot be found by name later.
-    /// </summary>
-    private void Start()
-    {
-        // 创建对象池容器
+        // 创建对象池容器（在Awake中创建，其他脚本在Awake/Start中使用对象池时容器已存在）
         GameObject poolContainerObj = new GameObject("ObjectPools");
         // Every per-pool container hangs under this one, and later lookups use poolContainer.Find
         // with the name "<key>Pool".
@@ -127,7 +121,7 @@ public class ObjectPoolManager : MonoBehaviour
         poolDictionary.Add(poolKey, objectQueue);
         // All three dictionaries are filled together, and ClearPool removes from all three, so a
         // key is present in each or in none.
-        poolParamsDictionary.Add(poolKey, new PoolParams(maxSize, expandSize, enableAutoExpand));
+        poolParamsDictionary.Add(poolKey, new PoolParams(maxSize, expandSize, enableAutoExpand) { createdCount = size });
         prefabDictionary.Add(poolKey, prefab);
         
         if (debugMode)
@@ -180,18 +174,18 @@ public class ObjectPoolManager : MonoBehaviour
             // 检查是否达到最大容量
             if (poolParams.maxSize > 0)
             {
-                // The room is measured against the objects still queued, not the objects handed
-                // out. For example, with maxSize 100 and expandSize 5, an empty queue gives 100 -
-                // 0 = 100, so 5 objects are added.
-                int availableSpace = poolParams.maxSize - objectQueue.Count;
+                // The room is measured against every object the pool has created, handed out or
+                // queued. For example, with maxSize 100 and expandSize 5, 98 created objects give
+                // 100 - 98 = 2, so 2 objects are added.
+                int availableSpace = poolParams.maxSize - poolParams.createdCount;
                 if (availableSpace <= 0)
                 {
                     Debug.LogWarning($"对象池 {poolKey} 已达最大容量 {poolParams.maxSize}，无法继续扩展");
                     return null;
                 }
                 
-                // The batch is clipped to the remaining room, so one expansion never adds more
-                // than maxSize - queued objects.
+                // The batch is clipped to the remaining room, so the pool never creates more
+                // than maxSize objects in all.
                 expandCount = Mathf.Min(expandCount, availableSpace);
             }
             
@@ -200,6 +194,7 @@ public class ObjectPoolManager : MonoBehaviour
                 GameObject newObj = CreateNewObject(prefab, poolObj.transform);
                 objectQueue.Enqueue(newObj);
             }
+            poolParams.createdCount += expandCount;
             
             if (debugMode)
                 Debug.Log($"对象池 {poolKey} 自动扩展了 {expandCount} 个对象");
@@ -256,7 +251,7 @@ public class ObjectPoolManager : MonoBehaviour
             // 检查是否达到最大容量
             if (poolParams.maxSize > 0)
             {
-                int availableSpace = poolParams.maxSize - objectQueue.Count;
+                int availableSpace = poolParams.maxSize - poolParams.createdCount;
                 if (availableSpace <= 0)
                 {
                     Debug.LogWarning($"对象池 {poolKey} 已达最大容量 {poolParams.maxSize}，无法继续扩展");
@@ -280,6 +275,7 @@ public class ObjectPoolManager : MonoBehaviour
                     GameObject newObj = CreateNewObject(prefab, poolObj.transform);
                     objectQueue.Enqueue(newObj);
                 }
+                poolParams.createdCount += expandCount;
                 
                 if (debugMode)
                     Debug.Log($"对象池 {poolKey} 已空，自动扩展了 {expandCount} 个对象");
@@ -452,6 +448,7 @@ public class ObjectPoolManager : MonoBehaviour
         
         // 创建新对象
         GameObject newObj = CreateNewObject(prefab, poolTransform);
+        poolParams.createdCount++;
         newObj.SetActive(true);
         
         if (debugMode)

@@ -18,4 +18,13 @@ public class StartTests
         Assert.True(music.isPlaying);
         Assert.Equal("MenuTheme", music.clip.name);
     }
+
+    [Fact]
+    public void PoolsMadeBeforeThePoolManagerStartsHangInItsContainer()
+    {
+        // The scene's own EffectManager starts before the pool manager that the initializer makes.
+        using var game = new GameRun(() => new UnityEngine.GameObject("EffectManager").AddComponent<EffectManager>());
+        game.Do("wait 0.2");
+        Assert.Equal("ObjectPools", GameRun.Find("explosionPool").transform.parent?.name);
+    }
 }

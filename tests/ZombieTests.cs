@@ -123,4 +123,17 @@ public class ZombieTests
         Assert.Equal("ZombiePool", zombie.transform.parent.name);
         Assert.Equal(200, zombie.hitPoints);
     }
+
+    [Fact]
+    public void AZombiePoolMakesNoMoreZombiesThanItsMaximumWhileTheyAreOnTheField()
+    {
+        using var game = new GameRun();
+        game.Do("set ObjectPoolManager ObjectPoolManager.defaultMaxPoolSize 10"); // a scene setting
+        game.StartLevel(1, "peashooter");
+        var spawner = UnityEngine.Object.FindObjectOfType<ZombieSpawner>();
+        for (int i = 0; i < 12; i++) spawner.SpawnZombieAtPoint("Zombie", i % 5);
+        Assert.Null(ObjectPoolManager.Instance.GetObjectFromPoolByKey("Zombie")); // as the splitter fetches
+        Assert.Equal(10, Lawn.Zombies().Length);
+        Assert.Equal(10, GameRun.Find("ZombiePool").transform.childCount);
+    }
 }
