@@ -19,6 +19,9 @@ public class EffectManager : MonoBehaviour
     // 特效字典
     private Dictionary<string, GameObject> effectPrefabs;
     
+    // 每个特效当前的回收计时协程
+    private Dictionary<GameObject, Coroutine> effectTimers = new Dictionary<GameObject, Coroutine>();
+    
     private void Awake()
     {
         // 设置单例
@@ -178,6 +181,9 @@ public class EffectManager : MonoBehaviour
             return null;
         }
         
+        // 停止该特效上一次播放留下的回收计时，以免提前回收本次播放
+        if (effectTimers.TryGetValue(effect, out Coroutine oldTimer)) StopCoroutine(oldTimer);
+        
         // 设置位置和旋转
         effect.transform.position = position;
         effect.transform.rotation = rotation;
@@ -204,7 +210,7 @@ public class EffectManager : MonoBehaviour
         if (autoDestroy)
         {
             // Autodestroy uses scaled time, so pausing holds effects in place until play resumes.
-            StartCoroutine(DestroyEffectAfterTime(effect, destroyTime));
+            effectTimers[effect] = StartCoroutine(DestroyEffectAfterTime(effect, destroyTime));
         }
         
         return effect;
@@ -218,7 +224,7 @@ public class EffectManager : MonoBehaviour
         yield return new WaitForSeconds(time);
         
         // An inactive effect was already returned, e.g. by ClearAllActiveEffects, so it isn't
-        // returned a second time.
+        // returned a second time; a reacquired effect has stopped this timer in PlayEffect.
         if (effect != null && effect.activeSelf)
         {
             // 返回到对象池而不是直接销毁
@@ -280,7 +286,7 @@ public class EffectManager : MonoBehaviour
     /// </summary>
     public void ClearAllActiveEffects()
     {
-        // 查找所有带有ParticleSystem的活跃对象并返回对象池
+        // 查找所有带有ParticleSystem的活跃对象，只把对象池生成的特效返回对象池
         ParticleSystem[] allParticles = FindObjectsOfType<ParticleSystem>();
         HashSet<GameObject> processedEffects = new HashSet<GameObject>();
         
@@ -295,7 +301,7 @@ public class EffectManager : MonoBehaviour
             }
             
             // The set returns each root once even when it has many particle children.
-            if (!processedEffects.Contains(effectRoot))
+            if (effectPrefabs.ContainsKey(effectRoot.name.ToLower()) && !processedEffects.Contains(effectRoot))
             {
                 processedEffects.Add(effectRoot);
                 ReturnEffectToPool(effectRoot);

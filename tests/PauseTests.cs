@@ -77,8 +77,12 @@ public class PauseTests
         using var game = new GameRun();
         game.StartLevel(1, "peashooter");
         game.Do("click Card_peashooter_SlotCard", "tap -4.4 -0.5", "wait 0.1");
+        var snow = new GameObject("Snow"); // the scene's own particles, no pooled effect
+        snow.AddComponent<ParticleSystem>();
 
         game.Do("click MenuButton", "click ReturnToLevelMenuButton", "wait 0.2");
+        Assert.True(snow.activeSelf);
+        Assert.Null(snow.transform.parent);
         Assert.Equal(GameManager.GameState.LevelSelect, State);
         Assert.True(OnScreen.Shows("LevelSelectionPanel"));
         Assert.False(OnScreen.Shows("MainMenuPanel"));
