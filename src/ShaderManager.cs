@@ -263,7 +263,8 @@ public class ShaderManager : MonoBehaviour
     /// </summary>
     private void RemoveMaterialEffect(SpriteRenderer renderer)
     {
-        if (renderer != null && activeMaterialEffects.ContainsKey(renderer))
+        // 已销毁的渲染器也要移除记录，所以这里只排除空引用
+        if (!ReferenceEquals(renderer, null) && activeMaterialEffects.ContainsKey(renderer))
         {
             // 停止协程
             if (activeMaterialEffects[renderer].routine != null)
@@ -278,6 +279,9 @@ public class ShaderManager : MonoBehaviour
                 // original material.
                 renderer.material = activeMaterialEffects[renderer].originalMaterial;
             }
+            
+            // 销毁发光材质
+            Destroy(activeMaterialEffects[renderer].effectMaterial);
             
             // 从字典中移除
             activeMaterialEffects.Remove(renderer);
@@ -315,6 +319,7 @@ public class ShaderManager : MonoBehaviour
             // restore.
             renderer.material = effect.originalMaterial;
         }
+        Destroy(effect.effectMaterial); // 销毁发光材质
         
         // 从字典中移除
         if (activeMaterialEffects.ContainsKey(renderer))
@@ -392,6 +397,7 @@ public class ShaderManager : MonoBehaviour
         {
             renderer.material = effect.originalMaterial;
         }
+        Destroy(effect.effectMaterial); // 销毁发光材质
         
         // 从字典中移除
         if (activeMaterialEffects.ContainsKey(renderer))
