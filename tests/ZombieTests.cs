@@ -136,4 +136,17 @@ public class ZombieTests
         game.WaitUntil(() => !zombie.gameObject.activeSelf, 15);
         Assert.Equal(60, zombie.hitPoints);
     }
+
+    [Fact]
+    public void AZombiePoolMakesNoMoreZombiesThanItsMaximumWhileTheyAreOnTheField()
+    {
+        using var game = new GameRun();
+        game.Do("set ObjectPoolManager ObjectPoolManager.defaultMaxPoolSize 10"); // a scene setting
+        game.StartLevel(1, "peashooter");
+        var spawner = UnityEngine.Object.FindObjectOfType<ZombieSpawner>();
+        for (int i = 0; i < 12; i++) spawner.SpawnZombieAtPoint("Zombie", i % 5);
+        Assert.Null(ObjectPoolManager.Instance.GetObjectFromPoolByKey("Zombie")); // as the splitter fetches
+        Assert.Equal(10, Lawn.Zombies().Length);
+        Assert.Equal(10, GameRun.Find("ZombiePool").transform.childCount);
+    }
 }
