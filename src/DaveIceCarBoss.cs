@@ -398,10 +398,10 @@ public class DaveIceCarBoss : BaseZombie
         float horizontalDirection = -1f;
         
         // 计算垂直移动
-        float verticalDirection = CalculateVerticalMovement();
+        float verticalMovement = CalculateVerticalMovement();
         
         // 同时进行水平和垂直移动
-        MoveInDirection(horizontalDirection, verticalDirection, moveSpeed);
+        MoveInDirection(horizontalDirection, verticalMovement, moveSpeed);
         
         // 检查冲刺条件 - 基于时间而非距离
         bool canDash = Time.time - lastDashTime >= dashCooldown;
@@ -493,9 +493,9 @@ public class DaveIceCarBoss : BaseZombie
         float horizontalDirection = -1f;
         
         // 冷却中垂直移动减半
-        float verticalDirection = CalculateVerticalMovement() * 0.5f; // 降低垂直移动的影响
+        float verticalMovement = CalculateVerticalMovement() * 0.5f; // 降低垂直移动的影响
         
-        MoveInDirection(horizontalDirection, verticalDirection, moveSpeed * 0.7f);
+        MoveInDirection(horizontalDirection, verticalMovement, moveSpeed * 0.7f);
         
         // 增加冷却计时器
         dashCooldownTimer += Time.deltaTime;
@@ -545,12 +545,12 @@ public class DaveIceCarBoss : BaseZombie
     /// <summary>
     /// 向指定方向移动指定速度
     /// </summary>
-    private void MoveInDirection(float horizontalDirection, float verticalDirection, float speed)
+    private void MoveInDirection(float horizontalDirection, float verticalMovement, float speed)
     {
         // 计算移动向量
         Vector3 movement = new Vector3(
             horizontalDirection * speed * Time.deltaTime,
-            verticalDirection * Time.deltaTime,
+            verticalMovement * Time.deltaTime,
             0f
         );
         

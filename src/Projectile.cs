@@ -117,17 +117,17 @@ public class Projectile : MonoBehaviour
                 // Taken before any effects, and used as the centre for area damage and splitting.
                 Vector3 hitPosition = transform.position;
 
-                int definiteDamage = damage;
+                int actualDamage = damage;
                 if (enablePenetration && currentPenetrationCount > 0)
                 {
                     // The first hit uses full damage. With damage 20 and ratio 0.2, the second hit
                     // deals 16 and the third 12. The 0.1 floor keeps at least 10 percent, which is
                     // 2 here.
                     float decay = 1f - (damageDecayRatio * currentPenetrationCount);
-                    definiteDamage = Mathf.RoundToInt(damage * Mathf.Max(0.1f, decay));
+                    actualDamage = Mathf.RoundToInt(damage * Mathf.Max(0.1f, decay));
                 }
 
-                zombie.TakeDamage(definiteDamage, triggerArmorHitSound);
+                zombie.TakeDamage(actualDamage, triggerArmorHitSound);
                 if (causeSlow && zombie != null)
             {
                 ApplySlowEffect(zombie);

@@ -192,10 +192,10 @@ public class Sunlight : MonoBehaviour
         {
             // The offset stays within ±floatAmplitude; with the defaults 0.1 and frequency 1 it
             // moves 0.1 units either way over about 6.28 seconds.
-            float newY = Mathf.Sin(Time.time * floatFrequency) * floatAmplitude;
+            float offsetY = Mathf.Sin(Time.time * floatFrequency) * floatAmplitude;
             transform.position = new Vector3(
                 startPosition.x,
-                startPosition.y + newY,
+                startPosition.y + offsetY,
                 startPosition.z
             );
         }

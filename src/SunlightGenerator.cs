@@ -173,7 +173,7 @@ public class SunlightGenerator : MonoBehaviour
         float xPos = Random.Range(0.1f, 0.9f); // 视口x坐标的0.1-0.9之间
         // A viewport y of 1.1 places the spawn just above the top edge; z of 10 is the distance in
         // front of the camera used to get the world point.
-        Vector3 rightEdgePosition = mainCamera.ViewportToWorldPoint(
+        Vector3 spawnPosition = mainCamera.ViewportToWorldPoint(
             new Vector3(xPos, 1.1f, 10f) // 使用视口坐标，y设置为1.1表示上边缘外侧一点
         );
         
@@ -189,12 +189,12 @@ public class SunlightGenerator : MonoBehaviour
         // 如果对象池中没有可用对象，创建一个新的
         if (sunlight == null)
         {
-            sunlight = Instantiate(sunlightPrefab, rightEdgePosition, Quaternion.identity);
+            sunlight = Instantiate(sunlightPrefab, spawnPosition, Quaternion.identity);
         }
         else
         {
             // 确保对象在正确的位置
-            sunlight.transform.position = rightEdgePosition;
+            sunlight.transform.position = spawnPosition;
         }
         
         // 获取阳光组件并设置
@@ -202,7 +202,7 @@ public class SunlightGenerator : MonoBehaviour
         if (sunlightComponent != null)
         {
             // 设置阳光自由下落状态
-            sunlightComponent.SetupSunlight(rightEdgePosition, true);
+            sunlightComponent.SetupSunlight(spawnPosition, true);
             
             // 设置收集点
             if (sunlightCollectionPoint != null)

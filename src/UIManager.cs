@@ -167,7 +167,7 @@ public class UIManager : MonoBehaviour
         {
             musicVolumeSlider.minValue = 0f;
             musicVolumeSlider.maxValue = 1f;
-            // Music defaults to 0.8 while SFX defaults to 1. AnimateSettingsPanel reads the same
+            // Music defaults to 0.8 while SFX defaults to 1. ResetSettingsSliders reads the same
             // keys with the same defaults, so both places must change together.
             musicVolumeSlider.value = PlayerPrefs.GetFloat("MusicVolume", 0.8f);
             musicVolumeSlider.onValueChanged.AddListener(OnMusicVolumeChanged);
@@ -806,7 +806,7 @@ public class UIManager : MonoBehaviour
     }
     
     // 重置设置面板的滑动条数值
-    private void AnimateSettingsPanel()
+    private void ResetSettingsSliders()
     {
         // Speed returns to the value loaded at startup, while the volumes are re-read from
         // PlayerPrefs. Assigning the values fires the change listeners, including the SFX test
