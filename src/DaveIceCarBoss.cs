@@ -761,7 +761,7 @@ public class DaveIceCarBoss : BaseZombie
                     // 如果找到植物且它是活跃的且距离我们的攻击中心足够近
                     if (plant != null && 
                         plant.gameObject.activeInHierarchy && 
-                        Vector2.Distance((Vector2)transform.position + attackRaycastOffset, (Vector2)plant.transform.position) <= attackRadius)
+                        Vector2.Distance((Vector2)transform.position + attackRaycastOffset, plant.transform.position) <= attackRadius)
                     {
                         // 使用反射设置目标植物
                         FieldInfo targetPlantField = typeof(BaseZombie).GetField("targetPlant", 

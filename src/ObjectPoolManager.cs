@@ -319,8 +319,7 @@ public class ObjectPoolManager : MonoBehaviour
     public void ReturnObjectToPool(GameObject obj)
     {
         // 获取对象名称作为池键 (移除(Clone)后缀)
-        string objName = obj.name.Replace("(Clone)", "");
-        string poolKey = objName;
+        string poolKey = obj.name.Replace("(Clone)", "");
         
         // 如果对象池不存在，自动创建对象池
         if (!poolDictionary.ContainsKey(poolKey))

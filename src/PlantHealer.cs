@@ -285,11 +285,9 @@ public class PlantHealer : MonoBehaviour
         
         for (int i = 0; i < ripples.Count; i++)
         {
-            // 使用局部变量捕获循环变量
-            int index = i;
             // Each ripple starts 0.2 seconds after the previous, so three ripples begin at 0, 0.2
             // and 0.4 seconds.
-            StartCoroutine(AnimateRipple(ripples[index], index * 0.2f));
+            StartCoroutine(AnimateRipple(ripples[i], i * 0.2f));
         }
     }
     

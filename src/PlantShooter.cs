@@ -193,7 +193,7 @@ public class PlantShooter : MonoBehaviour
                 IsZombieVisible(zombie.transform))
             {
                 // 在场景视图中绘制检测到的射线
-                Debug.DrawLine((Vector3)origin, zombie.transform.position, Color.green, 0.1f);  
+                Debug.DrawLine(origin, zombie.transform.position, Color.green, 0.1f);  
                 // Returns on the first match; sectorRayCount is not used by this check.
                 return true;
             }

@@ -337,9 +337,6 @@ public class PlantSpecialEffect : MonoBehaviour
         // 保存原始层级
         int originalLayer = zombie.gameObject.layer;
         
-        // 保存原始攻击状态
-        bool wasAttacking = zombie.isAttacking;
-        
         try 
         {
             // 修改僵尸属性，让它攻击同类

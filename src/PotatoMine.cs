@@ -179,7 +179,7 @@ public class PotatoMine : MonoBehaviour
         {
             // This script stays enabled because disabling it would stop the self-destruct
             // coroutine it is running.
-            if (script != (MonoBehaviour)this)
+            if (script != this)
                 script.enabled = false;
         }
         
