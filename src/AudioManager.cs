@@ -312,20 +312,20 @@ public class AudioManager : MonoBehaviour
     private void SetCommonAudioReferences()
     {
         // 设置背景音乐引用
-        mainMenuMusic = GetMusicClip("MenuTheme");
-        gameplayMusic = GetMusicClip("gameplay");
-        victoryMusic = GetMusicClip("winmusic");
-        defeatMusic = GetMusicClip("losemusic");
-        choosePlantsMusic = GetMusicClip("Chooseyourseeds");
+        mainMenuMusic = GetMusicClip(AudioKeys.MAIN_MENU);
+        gameplayMusic = GetMusicClip(AudioKeys.GAMEPLAY);
+        victoryMusic = GetMusicClip(AudioKeys.VICTORY);
+        defeatMusic = GetMusicClip(AudioKeys.DEFEAT);
+        choosePlantsMusic = GetMusicClip(AudioKeys.CHOOSE_PLANTS);
         
         // 设置常用音效引用
-        buttonClickSound = GetSFXClip("tap");
-        buttonHoverSound = GetSFXClip("bleep");
+        buttonClickSound = GetSFXClip(AudioKeys.BUTTON_CLICK);
+        buttonHoverSound = GetSFXClip(AudioKeys.BUTTON_HOVER);
         plantCardClickSound = GetSFXClip("plantCardClickSound");
-        cardSelectSound = GetSFXClip("PokerCheers");
-        pauseSound = GetSFXClip("pause");
-        waveAlertSound = GetSFXClip("groan");
-        hugeWaveSound = GetSFXClip("awooga");
+        cardSelectSound = GetSFXClip(AudioKeys.CARD_SELECT);
+        pauseSound = GetSFXClip(AudioKeys.PAUSE);
+        waveAlertSound = GetSFXClip(AudioKeys.WAVE_ALERT);
+        hugeWaveSound = GetSFXClip(AudioKeys.HUGE_WAVE);
     }
 
     // 获取指定名称的音乐剪辑
@@ -359,7 +359,7 @@ public class AudioManager : MonoBehaviour
         switch (newState)
         {
             case GameManager.GameState.MainMenu:
-                PlayMusic(GetMusicClip("MenuTheme"));
+                PlayMusic(GetMusicClip(AudioKeys.MAIN_MENU));
                 break;
 
             case GameManager.GameState.LevelSelect:
@@ -373,16 +373,16 @@ public class AudioManager : MonoBehaviour
 
             case GameManager.GameState.Paused:
                 PauseMusic();
-                PlaySFX(GetSFXClip("pause"));
+                PlaySFX(GetSFXClip(AudioKeys.PAUSE));
                 break;
 
             case GameManager.GameState.GameOver:
                 // Loss music plays once. Win music is passed loop true.
-                PlayMusic(GetMusicClip("losemusic"), false); // 失败音乐不循环
+                PlayMusic(GetMusicClip(AudioKeys.DEFEAT), false); // 失败音乐不循环
                 break;
 
             case GameManager.GameState.Victory:
-                PlayMusic(GetMusicClip("winmusic"), true);
+                PlayMusic(GetMusicClip(AudioKeys.VICTORY), true);
                 break;
         }
     }
@@ -398,7 +398,7 @@ public class AudioManager : MonoBehaviour
         {
             Debug.LogWarning("选卡音乐资源未找到");
             // 回退到资源名称直接查找
-            PlayMusic("Chooseyourseeds", true);
+            PlayMusic(AudioKeys.CHOOSE_PLANTS, true);
         }
     }
 
@@ -412,7 +412,7 @@ public class AudioManager : MonoBehaviour
         else
         {
             // 回退到资源名称直接查找
-            PlayMusic("gameplay", true);
+            PlayMusic(AudioKeys.GAMEPLAY, true);
         }
     }
 
@@ -847,7 +847,7 @@ public class AudioManager : MonoBehaviour
         // through the SFX pool, so both are limited by CanPlaySound.
         if (inSelectionMode)
         {
-            PlaySFX("tap");
+            PlaySFX(AudioKeys.BUTTON_CLICK);
         }
         else
         {
