@@ -36,7 +36,7 @@ public class Card : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler
     private RectTransform cardSlot;
     private PlantManager.PlantData plantData;
     
-    // 添加对原始卡牌的引用（仅在卡槽卡牌中使用）
+    // 原始卡牌的引用（仅在卡槽卡牌中使用）
     [HideInInspector]
     public Card originalCard;
     

@@ -34,7 +34,7 @@ public class DialogueManager : MonoBehaviour
     private Coroutine typeCoroutine; // 打字机协程引用
     private Coroutine autoAdvanceCoroutine; // 自动推进协程引用
     
-    // 添加资源管理器引用
+    // 资源管理器引用
     private ResourceManager resourceManager;
     private AudioManager audioManager;
     
